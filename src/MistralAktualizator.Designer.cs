@@ -55,6 +55,7 @@ namespace MistralAktualizator
 			this.linkLabel2.TabIndex = 22;
 			this.linkLabel2.TabStop = true;
 			this.linkLabel2.Text = "wsparcie@vendor.example";
+			this.linkLabel2.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel2_LinkClicked);
 			// 
 			// linkLabel1
 			// 
@@ -65,6 +66,7 @@ namespace MistralAktualizator
 			this.linkLabel1.TabIndex = 21;
 			this.linkLabel1.TabStop = true;
 			this.linkLabel1.Text = "http://www.vendor.example/";
+			this.linkLabel1.LinkClicked += new System.Windows.Forms.LinkLabelLinkClickedEventHandler(this.linkLabel1_LinkClicked);
 			// 
 			// label4
 			// 

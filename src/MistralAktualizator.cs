@@ -782,7 +782,7 @@ namespace MistralAktualizator
                                             catch (Exception ex)
                                             {
                                                 log.Add("Nie udało się rozpakować pliku ZIP: {0}", InstallPath + file.localFilePath + file.localFileName);
-                                                RegisterError("Nie udało się utworzenie kopii zapasowej aktualnej wersji aplikacji.", ex);
+                                                RegisterError("Nie udało się rozpakować pliku ZIP '" + file.localFileName + "'.", ex);
 
                                                 Revert(tempFolder, tempCopyFolder, connection, transaction);
 
@@ -1080,7 +1080,10 @@ namespace MistralAktualizator
 
         private void bAnuluj_Click(object sender, EventArgs e)
         {
-            Close();
+            if (cbInstancja.Enabled)
+                Close();
+            else
+                _wcisnietoAnuluj = true;
         }
 
         private void bPowtorz_Click(object sender, EventArgs e)
@@ -1102,6 +1105,12 @@ namespace MistralAktualizator
 
         private void ZapiszLog(string toString)
         {
+            try
+            {
+                File.AppendAllText(Path.Combine(Application.StartupPath, "MistralAktualizator.log"), toString);
+            }
+            catch
+            { }
         }
 
         private bool LezyWKataloguInstalacji(string sciezka)

@@ -31,5 +31,51 @@ namespace MistralAktualizator.Tests
                 Assert.Equal(new[] { "KLUCZ-abc 5.0.0.2" }, File.ReadAllLines(serwer.Katalog + "/zakonczone.txt"));
             }
         }
+
+        [Fact]
+        public void BrakAktualizacji_NicNieZmienia()
+        {
+            var katalog = NowyKatalog();
+            File.WriteAllText(katalog + "/stary.txt", "stara treść");
+            using (new SerwerAktualizacji("5.0.0.1").Plik("stary.txt", "nowa treść").Uruchom())
+            using (var okno = Aktualizuj(katalog))
+            {
+                Assert.Empty(Bledy);
+                Assert.Equal("Brak dostępnych aktualizacji.", Opis(okno));
+                Assert.Equal("stara treść", File.ReadAllText(katalog + "/stary.txt"));
+                Assert.False(File.Exists(IisresetLog));
+                Assert.Equal("5.0.0.1", Rejestr("Version_abc"));
+            }
+        }
+
+        [Fact]
+        public void PlikPozaKatalogiem_OdrzuconyPrzedPobraniem()
+        {
+            var katalog = NowyKatalog();
+            File.WriteAllText(katalog + "/stary.txt", "stara treść");
+            using (new SerwerAktualizacji("5.0.0.2").Plik("stary.txt", "nowa treść").Plik("/../poza.txt", "poza").Uruchom())
+            using (Aktualizuj(katalog))
+            {
+                Assert.Equal(new[] { "Plik 'poza.txt' wskazuje lokalizację poza katalogiem aplikacji." }, Bledy);
+                Assert.Equal("stara treść", File.ReadAllText(katalog + "/stary.txt"));
+                Assert.False(File.Exists(IisresetLog));
+                Assert.Equal("5.0.0.1", Rejestr("Version_abc"));
+            }
+        }
+
+        [Fact]
+        public void BladPoKopiiZapasowej_PrzywracaKatalog()
+        {
+            var katalog = NowyKatalog();
+            File.WriteAllText(katalog + "/stary.txt", "stara treść");
+            using (new SerwerAktualizacji("5.0.0.2").Plik("stary.txt", "nowa treść").Plik("skrypt.c#s", "to nie jest C#", true).Uruchom())
+            using (var okno = Aktualizuj(katalog))
+            {
+                Assert.Equal(new[] { "Nie udało się wykonanie skryptu C#." }, Bledy);
+                Assert.Equal("Aktualizacja zakończyła się niepowodzeniem.", Opis(okno));
+                Assert.Equal("stara treść", File.ReadAllText(katalog + "/stary.txt"));
+                Assert.Equal("5.0.0.1", Rejestr("Version_abc"));
+            }
+        }
     }
 }
