@@ -558,9 +558,9 @@ namespace MistralAktualizator
                     {
                         var conFileMap = new WebConfigurationFileMap();
                         conFileMap.VirtualDirectories.Add(
-                            "/MyMistral",
+                            "/",
                         new VirtualDirectoryMapping(InstallPath, true));
-                        Configuration vproj = WebConfigurationManager.OpenMappedWebConfiguration(conFileMap, "/MyMistral");
+                        Configuration vproj = WebConfigurationManager.OpenMappedWebConfiguration(conFileMap, "/");
 
                         var section = vproj.GetSection("connectionStrings") as ConnectionStringsSection;
                         if (section.SectionInformation.IsProtected)
