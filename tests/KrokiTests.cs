@@ -101,6 +101,9 @@ namespace MistralAktualizator.Tests
                 Assert.True(okno.Visible);
                 Assert.Equal("stara treść", File.ReadAllText(katalog + "/stary.txt"));
                 Assert.False(File.Exists(IisresetLog));
+
+                Kontrolka<Button>(okno, "bAnuluj").PerformClick();
+                Assert.False(okno.Visible);
             }
         }
 

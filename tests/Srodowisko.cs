@@ -96,8 +96,8 @@ namespace MistralAktualizator.Tests
         }
 
         /// <summary>
-        /// Jedna instancja z licencją w wersji 5.0.0.1 i katalogiem instalacji z plikiem stary.txt,
-        /// okno otwarte i Aktualizuj kliknięte.
+        /// Jedna instancja "abc" z licencją, w wersji 5.0.0.1, zainstalowana w podanym katalogu; okno
+        /// otwarte i Aktualizuj kliknięte.
         /// </summary>
         public static MistralAktualizator Aktualizuj(string katalog, Action<MistralAktualizator> przedKliknieciem = null)
         {
