@@ -46,8 +46,7 @@ namespace MistralAktualizator
         {
             try
             {
-                string msg = "CZAS: " + DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
-                msg += "\r\n" + message;
+                string msg = message;
                 msg += "\r\nWYJĄTEK: " + ex.Message;
                 msg += "\r\n" + ex.StackTrace;
                 Add(msg);                

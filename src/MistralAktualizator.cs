@@ -285,7 +285,7 @@ namespace MistralAktualizator
                 {
                     do
                     {
-                        tempFolder = Path.GetTempPath() + Path.GetRandomFileName();
+                        tempFolder = Path.GetTempPath() + Path.GetRandomFileName() + Path.DirectorySeparatorChar;
                     } while (Directory.Exists(tempFolder));
 
                     Directory.CreateDirectory(tempFolder);
@@ -361,10 +361,8 @@ namespace MistralAktualizator
                                 {
                                     if (response.fileContent != null)
                                     {
-                                        var fstream = new FileStream(tempFolder + fileCount, FileMode.Append);
-                                        fstream.Write(response.fileContent, 0, response.fileContent.Length);
-                                        fstream.Close();
-                                        fstream.Dispose();
+                                        using (var fstream = new FileStream(tempFolder + fileCount, FileMode.Append))
+                                            fstream.Write(response.fileContent, 0, response.fileContent.Length);
 
                                         if (pbPostepOperacji.Value + response.fileContent.Length < pbPostepOperacji.Maximum)
                                             pbPostepOperacji.Value += response.fileContent.Length;
@@ -648,9 +646,9 @@ namespace MistralAktualizator
 
                                         var q = new StringBuilder();
 
-                                        for (var i = 0; i < lines.Length; i++)
+                                        for (var i = 0; i <= lines.Length; i++)
                                         {
-                                            if (lines[i].Trim().ToUpper() == "GO")
+                                            if (i == lines.Length ? q.ToString().Trim() != "" : lines[i].Trim().ToUpper() == "GO")
                                             {
                                                 var cmd = new SqlCommand(q.ToString(), connection, transaction);
                                                 cmd.CommandTimeout = 300;
@@ -665,7 +663,7 @@ namespace MistralAktualizator
                                                 }
                                                 q = new StringBuilder();
                                             }
-                                            else
+                                            else if (i < lines.Length)
                                             {
                                                 q.AppendLine(lines[i]);
                                             }
@@ -884,6 +882,39 @@ namespace MistralAktualizator
 
                 #endregion
 
+                #region Zamykanie połączenia SQL i zatwierdzenie transakcji
+
+                if (saSkryptySQL)
+                {
+                    log.Add("Zatwierdzanie transakcji SQL i zamykanie połączenia");
+
+                    #region Zamykanie połączenia z serwerem SQL
+
+                    if (connection != null && transaction != null)
+                    {
+                        try
+                        {
+                            transaction.Commit();
+                            connection.Close();
+                            connection.Dispose();
+                        }
+                        catch (Exception ex)
+                        {
+                            log.Add(ex, "Nie udało się zatwierdzenie transakcji w bazie danych Mistrala.");
+                            RegisterError("Nie udało się zatwierdzenie transakcji w bazie danych Mistrala.", ex);
+
+
+                            Revert(tempFolder, tempCopyFolder, connection, transaction);
+
+                            return false;
+                        }
+                    }
+
+                    #endregion
+                }
+
+                #endregion
+
                 #region Włączanie IIS
 
                 log.Add("Włączam IIS");
@@ -942,40 +973,9 @@ namespace MistralAktualizator
                     catch (Exception ex)
                     {
 						log.Add(ex, "Wystąpił błąd podczas zapisu do rejestru");
+                        RegisterError("Wystąpił błąd podczas zapisu do rejestru", ex);
+                        return false;
                     }
-                }
-
-                #endregion
-
-                #region Zamykanie połączenia SQL i zatwierdzenie transakcji
-
-                if (saSkryptySQL)
-                {
-                    log.Add("Zatwierdzanie transakcji SQL i zamykanie połączenia");
-
-                    #region Zamykanie połączenia z serwerem SQL
-
-                    if (connection != null && transaction != null)
-                    {
-                        try
-                        {
-                            transaction.Commit();
-                            connection.Close();
-                            connection.Dispose();
-                        }
-                        catch (Exception ex)
-                        {
-                            log.Add(ex, "Nie udało się zatwierdzenie transakcji w bazie danych Mistrala.");
-                            RegisterError("Nie udało się zatwierdzenie transakcji w bazie danych Mistrala.", ex);
-
-
-                            Revert(tempFolder, tempCopyFolder, connection, transaction);
-
-                            return false;
-                        }
-                    }
-
-                    #endregion
                 }
 
                 #endregion
@@ -1193,11 +1193,12 @@ namespace MistralAktualizator
         {
             try
             {
-                if (connection != null && transaction != null)
+                if (connection != null)
                 {
                     try
                     {
-                        transaction.Rollback();
+                        if (transaction != null)
+                            transaction.Rollback();
                         connection.Close();
                         connection.Dispose();
                     }
@@ -1208,8 +1209,12 @@ namespace MistralAktualizator
                 Directory.Delete(tempCopyFolder, true);
                 Directory.Delete(tempFolder, true);
             }
-            catch
-            { }
+            catch (Exception ex)
+            {
+                RegisterError("Nie udało się przywrócenie poprzedniej wersji aplikacji z kopii zapasowej '" + tempCopyFolder + "'.", ex);
+            }
+            WlaczIIS();
+            SetDescription("Aktualizacja zakończyła się niepowodzeniem.");
         }
 
         private void cbInstancja_SelectedIndexChanged(object sender, EventArgs e)

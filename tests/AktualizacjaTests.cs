@@ -73,6 +73,7 @@ namespace MistralAktualizator.Tests
             {
                 Assert.Equal(new[] { "Nie udało się wykonanie skryptu C#." }, Bledy);
                 Assert.Equal("Aktualizacja zakończyła się niepowodzeniem.", Opis(okno));
+                Assert.Equal(new[] { "/STOP", "/START" }, File.ReadAllLines(IisresetLog));
                 Assert.Equal("stara treść", File.ReadAllText(katalog + "/stary.txt"));
                 Assert.Equal("5.0.0.1", Rejestr("Version_abc"));
             }

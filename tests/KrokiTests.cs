@@ -79,7 +79,7 @@ namespace MistralAktualizator.Tests
 
                 var wpisy = File.ReadAllText(log).Substring(poczatek);
                 Assert.Contains("Pobieranie pliku zly.exe", wpisy);
-                Assert.Contains("Program 'zly.exe' zakończył się niepowodzeniem. Aktualizacja zostanie cofnięta\r\nWYJĄTEK: Kod błędu zwrócony przez program (ExitCode): 1", wpisy);
+                Assert.Matches(@"\nCZAS: [0-9: -]+\nProgram 'zly\.exe' zakończył się niepowodzeniem\. Aktualizacja zostanie cofnięta\r\nWYJĄTEK: Kod błędu zwrócony przez program \(ExitCode\): 1", wpisy);
             }
         }
 

@@ -33,7 +33,8 @@ namespace MistralAktualizator.Tests
         public void Dispose()
         {
             SqlConnection.ClearAllPools();
-            _serwer.Kill();
+            if (!_serwer.HasExited)
+                _serwer.Kill();
             _serwer.WaitForExit();
         }
 
@@ -49,7 +50,7 @@ namespace MistralAktualizator.Tests
         [Fact]
         public void SkryptSql_WykonanyWTransakcjiIUsuniety()
         {
-            var skrypt = "INSERT INTO Ustawienia VALUES ('a');\nGO\nCREATE TABLE Nowa (X INT);\nINSERT INTO Nowa VALUES (1);\ngo\n";
+            var skrypt = "INSERT INTO Ustawienia VALUES ('a');\nGO\nCREATE TABLE Nowa (X INT);\ngo\nINSERT INTO Nowa VALUES (1);\n";
             using (new SerwerAktualizacji("5.0.0.2").Plik("stary.txt", "nowa treść").Plik(@"sql\skrypt.sql", skrypt, true, true).Uruchom())
             using (var okno = Aktualizuj(_katalog))
             {
@@ -69,6 +70,20 @@ namespace MistralAktualizator.Tests
             using (Aktualizuj(_katalog))
             {
                 Assert.Equal(new[] { "Podczas wykonywania skryptu instalacyjnego wystąpił nieokreślony błąd." }, Bledy);
+                Assert.Equal(0, Wykonaj("SELECT COUNT(*) FROM Ustawienia"));
+                Assert.Equal("stara treść", File.ReadAllText(_katalog + "/stary.txt"));
+                Assert.Equal("5.0.0.1", Rejestr("Version_abc"));
+            }
+        }
+
+        [Fact]
+        public void BladZatwierdzenia_WycofujeKatalog()
+        {
+            var zerwij = "namespace Aktualizator { public class Aktualizator { public static void Run() { var p = System.Diagnostics.Process.GetProcessById(" + _serwer.Id + "); p.Kill(); p.WaitForExit(); } } }";
+            using (new SerwerAktualizacji("5.0.0.2").Plik("stary.txt", "nowa treść").Plik("skrypt.sql", "INSERT INTO Ustawienia VALUES ('a');\nGO\n", true).Plik("zerwij.c#s", zerwij, true).Uruchom())
+            using (Aktualizuj(_katalog))
+            {
+                Assert.Equal(new[] { "Nie udało się zatwierdzenie transakcji w bazie danych Mistrala." }, Bledy);
                 Assert.Equal(0, Wykonaj("SELECT COUNT(*) FROM Ustawienia"));
                 Assert.Equal("stara treść", File.ReadAllText(_katalog + "/stary.txt"));
                 Assert.Equal("5.0.0.1", Rejestr("Version_abc"));
