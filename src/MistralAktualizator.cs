@@ -1067,9 +1067,9 @@ namespace MistralAktualizator
 
         #endregion
 
-        private void RegisterError(string log, Exception ex)
+        private void RegisterError(string trescBledu, Exception ex)
         {
-            var err = new Error(log, ex);
+            var err = new Error(trescBledu, ex);
             err.ShowDialog();
 
             bPowtorz.Visible = true;
@@ -1103,11 +1103,11 @@ namespace MistralAktualizator
             cbInstancja.Enabled = true;
         }
 
-        private void ZapiszLog(string toString)
+        private void ZapiszLog(string tresc)
         {
             try
             {
-                File.AppendAllText(Path.Combine(Application.StartupPath, "MistralAktualizator.log"), toString);
+                File.AppendAllText(Path.Combine(Application.StartupPath, "MistralAktualizator.log"), tresc);
             }
             catch
             { }
