@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
@@ -22,12 +21,6 @@ namespace MistralAktualizator
         {
             if (o == null)
             {
-                if (logujBledy == true)
-                {
-                    string trescBledu = "Podana wartosc: null, ";
-                    StackTrace st = new StackTrace();
-                }
-
                 return defaultValue;
             }
 
@@ -66,12 +59,6 @@ namespace MistralAktualizator
                 return dt;
             else
             {
-                if (logujBledy == true)
-                {
-                    string trescBledu = "Podana wartosc: `" + o + "`, ";
-                    StackTrace st = new StackTrace();
-                }
-
                 return defaultValue;
             }
         }
@@ -91,12 +78,6 @@ namespace MistralAktualizator
         {
             if (o == null)
             {
-                if (logujBledy == true)
-                {
-                    string trescBledu = "Podana wartosc: null, ";
-                    StackTrace st = new StackTrace();
-                }
-
                 return defaultValue;
             }
 

@@ -234,7 +234,7 @@ namespace MistralAktualizator
 
                 if (resp.comment.Length >= 11)
                 {
-                    wersja = resp.comment.Substring(05, resp.comment.Length - 06);
+                    wersja = resp.comment.Substring(5, resp.comment.Length - 6);
                 }
                 else
                 {
@@ -1267,17 +1267,13 @@ namespace MistralAktualizator
 
         public object ExecuteCode(string code, params object[] args)
         {
-            object ret = null;
             var assembly = BuildAssembly(code);
-            object o = null;
             Type t = assembly.GetType("Aktualizator.Aktualizator");
             var mi = t.GetMethod("Run");
 
             // prepare an array with the arguments.
             // for static method , pass null as the first argument.
-            ret = mi.Invoke(o, args);
-
-            return ret;
+            return mi.Invoke(null, args);
         }
 
 
